@@ -94,20 +94,20 @@ namespace Magnetism.Crm4.Addons
                 };
             query.Criteria.AddCondition(cond);
 
-            RetrieveMultipleRequest p = new RetrieveMultipleRequest();
-            p.Query = query;
-            p.ReturnDynamicEntities = true;
+            RetrieveMultipleRequest request = new RetrieveMultipleRequest();
+            request.Query = query;
+            request.ReturnDynamicEntities = true;
 
             // Dynamic entities are requested, so each result is a DynamicEntity and can be passed
             // to the constructor.
-            RetrieveMultipleResponse y = service.Execute(p) as RetrieveMultipleResponse;
-            BusinessEntityCollection x = y.BusinessEntityCollection;
+            RetrieveMultipleResponse response = service.Execute(request) as RetrieveMultipleResponse;
+            BusinessEntityCollection results = response.BusinessEntityCollection;
 
             // If several settings records name the same entity, only the first one returned is
             // used.
-            if (x.BusinessEntities.Count > 0)
+            if (results.BusinessEntities.Count > 0)
             {
-                result = new IncrementalNumbering(x.BusinessEntities[0] as DynamicEntity);
+                result = new IncrementalNumbering(results.BusinessEntities[0] as DynamicEntity);
             }
 
             return result;
