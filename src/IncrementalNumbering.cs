@@ -20,12 +20,12 @@ namespace Magnetism.Crm4.Addons
         {
             // Each field is cast or converted with no null check, so the settings record must hold
             // all four values or the constructor throws.
-            Id = (entity.Properties["mag_incrementalnumberingid"] as Key).Value;
-            EntityName = entity.Properties["mag_entity_schema_name"].ToString();
-            PropertyName = entity.Properties["mag_property_schema_name"].ToString();
+            Id = (entity.Properties[Fields.Id] as Key).Value;
+            EntityName = entity.Properties[Fields.EntityName].ToString();
+            PropertyName = entity.Properties[Fields.PropertyName].ToString();
             // CurrentPosition is the last number handed out, not the next one; callers add one
             // before using it.
-            CurrentPosition = (entity.Properties["mag_current_position"] as CrmNumber).Value;
+            CurrentPosition = (entity.Properties[Fields.CurrentPosition] as CrmNumber).Value;
         }
 
         /// <summary>
