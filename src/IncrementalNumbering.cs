@@ -101,13 +101,13 @@ namespace Magnetism.Crm4.Addons
             // Dynamic entities are requested, so each result is a DynamicEntity and can be passed
             // to the constructor.
             RetrieveMultipleResponse response = service.Execute(request) as RetrieveMultipleResponse;
-            BusinessEntityCollection results = response.BusinessEntityCollection;
+            BusinessEntityCollection entities = response.BusinessEntityCollection;
 
             // If several settings records name the same entity, only the first one returned is
             // used.
-            if (results.BusinessEntities.Count > 0)
+            if (entities.BusinessEntities.Count > 0)
             {
-                result = new IncrementalNumbering(results.BusinessEntities[0] as DynamicEntity);
+                result = new IncrementalNumbering(entities.BusinessEntities[0] as DynamicEntity);
             }
 
             return result;
